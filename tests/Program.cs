@@ -132,6 +132,9 @@ namespace ScripterEngine.Tests
 			Check((string)lst.Items[1] == "i=100", "the playground is not drawn at start");
 			((Button)f.Controls["cmdRun"]).PerformClick();
 			Check((string)lst.Items[0] == "s='Run 101'" && (string)lst.Items[1] == "i=101", "Run did not change the playground");
+			f.playfield.i = 7;
+			((Button)f.Controls["cmdRefresh"]).PerformClick();
+			Check((string)lst.Items[1] == "i=7", "Refresh playground did not redraw the playground");
 			f.cmdHookable.PerformClick();
 			Check((string)lst.Items[0] == "s='Hooked'", "the hook-able button did not fire the plugin's hook");
 			f.Close();

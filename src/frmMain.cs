@@ -158,8 +158,7 @@ namespace ScripterEngine
 
 			foreach (FileInfo fi in path.GetFiles("*.sps"))
 			{
-				Plugin p = new Plugin(fi.Name, "");
-				plugins.Add(p);
+				plugins.Add(new Plugin(fi.Name, ""));
 			}
 			foreach (FileInfo fi in path.GetFiles("*.spc"))
 			{

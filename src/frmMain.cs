@@ -210,7 +210,7 @@ namespace ScripterEngine
 				if (!ce.IsWarning)
 				{
 					MessageBox.Show(this,
-						"Build error #1:\n" + ce.ErrorText + " (" + ce.ErrorNumber.ToString() + ")\nLine:" + ce.Line.ToString(),
+						"Build error #1:\n" + ce.ErrorText + " (" + ce.ErrorNumber + ")\nLine:" + ce.Line.ToString(),
 						"Scripter", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					return false;
 				}
